@@ -34,7 +34,7 @@ namespace ET.ImageManipulation.Services
         {
             using (var image = new MagickImage(data))
             {
-                image.Resize(width ?? 0, height ?? 0);
+                image.Resize((uint)(width ?? 0), (uint)(height ?? 0));
                 image.Format = MagickFormat.Jpeg;
                 image.Strip();
                 image.Quality = 20;
@@ -69,21 +69,21 @@ namespace ET.ImageManipulation.Services
                 switch (type)
                 {
                     case ResizeType.FitInSize:
-                        image.Resize(newWidth, newHeight);
+                        image.Resize((uint)newWidth, (uint)newHeight);
                         break;
                     case ResizeType.FitOutSize:
                         var aspectRatio = (float) image.Width / image.Height;
                         if (newHeight * aspectRatio > newWidth)
                         {
-                            image.Resize(0, newHeight);
+                            image.Resize(0, (uint)newHeight);
                         }
                         else
                         {
-                            image.Resize(newWidth, 0);
+                            image.Resize((uint)newWidth, 0);
                         }
                         break;
                     case ResizeType.Fill:
-                        image.Resize(new MagickGeometry(newWidth, newHeight));
+                        image.Resize(new MagickGeometry((uint)newWidth, (uint)newHeight));
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(type), type, null);
@@ -102,11 +102,11 @@ namespace ET.ImageManipulation.Services
         {
             using (var image = new MagickImage(data))
             {
-                var newWidth = width > image.Width ? image.Width : width;
-                var newHeight = height > image.Height ? image.Height : height;
+                var newWidth = width > image.Width ? (int)image.Width : width;
+                var newHeight = height > image.Height ? (int)image.Height : height;
                 var newX = x == null ? ((image.Width / 2) - (newWidth / 2)) : (x.Value + newWidth > image.Width ? image.Width - newWidth : x.Value);
                 var newY = y == null ? ((image.Height / 2) - (newHeight / 2)) : (y.Value + newHeight > image.Height ? image.Height - newHeight : y.Value); 
-                image.Crop(new MagickGeometry(newX, newY, newWidth, newHeight));
+                image.Crop(new MagickGeometry((int)newX, (int)newY, (uint)newWidth, (uint)newHeight));
                 using (var memStream = new MemoryStream())
                 {
                     image.Write(memStream);
@@ -141,7 +141,7 @@ namespace ET.ImageManipulation.Services
             using (var image = new MagickImage(data))
             {
                 image.Format = MagickFormat.Pjpeg;
-                image.Quality = quality;
+                image.Quality = (uint)quality;
                 image.Strip();
                 using (var memStream = new MemoryStream())
                 {
