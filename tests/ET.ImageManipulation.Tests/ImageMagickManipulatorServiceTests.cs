@@ -32,6 +32,7 @@ namespace ET.ImageManipulation.Tests
         [Theory]
         [InlineData(ResizeType.FitInSize, 100, 50)]
         [InlineData(ResizeType.FitOutSize, 200, 100)]
+        [InlineData(ResizeType.Fill, 100, 100)]
         public async Task Resize_GivesSizeOfType(ResizeType type, uint width, uint height)
         {
             var image = new MagickImage(await _service.Resize(MakeImage(MagickFormat.Png), 100, 100, type));

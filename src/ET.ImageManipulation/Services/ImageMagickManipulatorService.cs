@@ -83,7 +83,7 @@ namespace ET.ImageManipulation.Services
                         }
                         break;
                     case ResizeType.Fill:
-                        image.Resize(new MagickGeometry((uint)newWidth, (uint)newHeight));
+                        image.Resize(new MagickGeometry((uint)newWidth, (uint)newHeight) { IgnoreAspectRatio = true });
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(type), type, null);
