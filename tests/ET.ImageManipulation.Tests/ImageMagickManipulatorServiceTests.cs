@@ -13,9 +13,9 @@ namespace ET.ImageManipulation.Tests
     {
         private readonly ImageMagickManipulatorService _service = new ImageMagickManipulatorService();
 
-        private static byte[] MakeImage(MagickFormat format, uint width = 400, uint height = 200)
+        private static byte[] MakeImage(MagickFormat format)
         {
-            using (var image = new MagickImage("gradient:black-white", new MagickReadSettings { Width = width, Height = height }))
+            using (var image = new MagickImage("gradient:black-white", new MagickReadSettings { Width = 400, Height = 200 }))
             {
                 image.Comment = "metadata";
                 return image.ToByteArray(format);
