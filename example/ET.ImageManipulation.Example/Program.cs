@@ -30,7 +30,7 @@ namespace ET.ImageManipulation.Example
                 .BuildServiceProvider()
                 .GetRequiredService<IImageManipulator>();
             string Arg(int i) => args.Length > i && args[i] != "-" ? args[i] : null;
-            int? Number(int i) => Arg(i) == null ? (int?)null : int.Parse(Arg(i));
+            int? Number(int i) => Arg(i) == null ? null : int.Parse(Arg(i));
             Func<byte[], Task<byte[]>> call = args.Length < 3 ? null : args[0] switch
             {
                 "micro" => data => manipulator.MakeMicroPreview(data, Number(3), Number(4)),
